@@ -1,0 +1,28 @@
+namespace Sysato.GraphQLServer
+{
+    public class PageResult<T>
+    {
+        public PageResult(List<T> items, int pageNum, int pagSize, long totalCount)
+        {
+            Items = items;
+            PageNum = pageNum;
+            PageSize = pagSize;
+            TotalCount = totalCount;
+        }
+
+        public Dictionary<string, object> Exts { get; set; } = new Dictionary<string, object>();
+        public PageResult<T> AddExt(string key, object value)
+        {
+            Exts[key] = value;
+            return this;
+        }
+
+        public List<T> Items { get; set; }
+
+        public int PageNum { get; set; }
+
+        public int PageSize { get; set; }
+
+        public long TotalCount { get; set; }
+    }
+}
