@@ -1,3 +1,6 @@
+using HotChocolate;
+using HotChocolate.Types;
+
 namespace Sysato.GraphQLServer
 {
     public class PageResult<T>
@@ -10,6 +13,7 @@ namespace Sysato.GraphQLServer
             TotalCount = totalCount;
         }
 
+        [GraphQLType(typeof(AnyType))]
         public Dictionary<string, object> Exts { get; set; } = new Dictionary<string, object>();
         public PageResult<T> AddExt(string key, object value)
         {

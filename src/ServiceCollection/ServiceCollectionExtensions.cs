@@ -2,6 +2,7 @@ using HotChocolate.Execution;
 
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
+using Sysato.GraphQLServer.GqlDynamicFetch;
 using System.Reflection;
 
 namespace Sysato.GraphQLServer.ServiceCollection
@@ -12,6 +13,7 @@ namespace Sysato.GraphQLServer.ServiceCollection
             Action<ISysatoGraphQLServerBuilder> build)
         {
             //初始化
+            services.AddScoped(typeof(GqlDynamicFetchFilter<>));
             var builder = services.AddGraphQLServer()
                 .AddQueryType<AppQuery>()
                 .AddAssembly(Assembly.GetEntryAssembly());
