@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using Microsoft.Extensions.Logging.Abstractions;
 using Moonlit;
 using Sysato.GraphQLServer.Extensions;
 using Sysato.GraphQLServer.GqlDynamicFetch;
@@ -98,9 +97,9 @@ namespace Sysato.GraphQLServer.Tests
             return services.BuildServiceProvider().CreateScope().ServiceProvider.GetRequiredService<GqlDynamicFetchFilter<Item>>();
         }
 
-        private async Task<string> Ids(string sort, int pageNum, params GqlDynamicFetchFilterEntry[] filters)
+        private async Task<string> Ids(string sort, params GqlDynamicFetchFilterEntry[] filters)
         {
-            var input = new GqlDynamicFetchInput { Filters = filters.ToList(), PageNum = pageNum, PageSize = 2, Sort = sort };
+            var input = new GqlDynamicFetchInput { Filters = filters.ToList(), PageNum = 1, PageSize = 2, Sort = sort };
             var page = await new AppQuery(_logger).QueryEntity(input, new ItemProvider(), Filter());
             return string.Join(",", page.Items.Select(x => x.Id));
         }
@@ -140,8 +139,8 @@ namespace Sysato.GraphQLServer.Tests
         [Fact]
         public async Task CallersFilterIsAskedFirst()
         {
-            Assert.Equal("2", await Ids("id", 1, Entry("empty", "zz", "x")));
-            Assert.Equal("1,4", await Ids("id", 1, Entry("name", "like", "ap")));
+            Assert.Equal("2", await Ids("id", Entry("empty", "zz", "x")));
+            Assert.Equal("1,4", await Ids("id", Entry("name", "like", "ap")));
         }
 
         [Fact]
@@ -178,13 +177,13 @@ namespace Sysato.GraphQLServer.Tests
         [Fact]
         public async Task EntryWithoutValueIsSkipped()
         {
-            Assert.Equal("1,2", await Ids("id", 1, Entry("qty", "zz", null)));
+            Assert.Equal("1,2", await Ids("id", Entry("qty", "zz", null)));
         }
 
         [Fact]
         public async Task UnknownOperatorIsLoggedAndThrown()
         {
-            await Assert.ThrowsAsync<NotSupportedException>(() => Ids("id", 1, Entry("qty", "zz", "1")));
+            await Assert.ThrowsAsync<NotSupportedException>(() => Ids("id", Entry("qty", "zz", "1")));
             Assert.IsType<NotSupportedException>(Assert.Single(_logger.Errors));
         }
 
@@ -197,7 +196,7 @@ namespace Sysato.GraphQLServer.Tests
         [Fact]
         public async Task SortLosesOtherCharacters()
         {
-            Assert.Equal("3,5", await Ids("qty desc;", 1));
+            Assert.Equal("3,5", await Ids("qty desc;"));
         }
 
         private class ListLogger : ILogger<AppQuery>
