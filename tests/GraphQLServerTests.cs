@@ -21,17 +21,19 @@ namespace Sysato.GraphQLServer.Tests
         public string Name { get; set; } = "";
 
         public int Qty { get; set; }
+
+        public int? Shelf2 { get; set; }
     }
 
     public class ItemProvider : IGplQueryProvider
     {
         private readonly List<Item> _items = new List<Item>
         {
-            new Item { Id = 1, Name = "apple", Qty = 5 },
+            new Item { Id = 1, Name = "apple", Qty = 5, Shelf2 = 1 },
             new Item { Id = 2, Name = "banana", Qty = 0 },
-            new Item { Id = 3, Name = "cherry", Qty = 12 },
-            new Item { Id = 4, Name = "apricot", Qty = 3 },
-            new Item { Id = 5, Name = "grape", Qty = 8 },
+            new Item { Id = 3, Name = "cherry", Qty = 12, Shelf2 = 3 },
+            new Item { Id = 4, Name = "apricot", Qty = 3, Shelf2 = 1 },
+            new Item { Id = 5, Name = "grape", Qty = 8, Shelf2 = 2 },
         };
 
         public Task<IQueryable<TEntity>> GetQuery<TEntity>() where TEntity : class
@@ -166,6 +168,8 @@ namespace Sysato.GraphQLServer.Tests
         [InlineData("qty", "btw", "3,8", "int", "1,4,5")]
         [InlineData("qty", "btw", ",3", "int", "2,4")]
         [InlineData("id", "in", "2,3", null, "2,3")]
+        [InlineData("shelf2", ">", "1", null, "3,5")]
+        [InlineData("shelf2", "in", "1,3", null, "1,3,4")]
         [InlineData("name", "like", "ap", null, "1,4,5")]
         public async Task EachOperatorFilters(string field, string op, string value, string? type, string expected)
         {

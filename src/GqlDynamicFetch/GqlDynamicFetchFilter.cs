@@ -24,11 +24,13 @@ namespace Sysato.GraphQLServer.GqlDynamicFetch
                 return await fetchFilterEntry.Filter(queryable);
             }
 
-            var filter = list.First();
-            var result = await filter.DoFilter(queryable, fetchFilterEntry);
-            if (result != null)
+            foreach (var filter in list)
             {
-                return result;
+                var result = await filter.DoFilter(queryable, fetchFilterEntry);
+                if (result != null)
+                {
+                    return result;
+                }
             }
 
             return await fetchFilterEntry.Filter(queryable);

@@ -44,7 +44,7 @@ namespace Sysato.GraphQLServer.GqlDynamicFetch
             var property = typeof(T).GetProperties().FirstOrDefault(x => x.Name.EqualsIgnoreCase(propertyName));
             if (property != null)
             {
-                var list = typedValue.Select(x => Convert.ChangeType(x, property.PropertyType));
+                var list = typedValue.Select(x => Convert.ChangeType(x, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType));
                 return typeof(GqlDynamicFetchFilterEntry).GetMethod("ToArray", BindingFlags.NonPublic | BindingFlags.Static)
                     .MakeGenericMethod(property.PropertyType)
                     .Invoke(null, new object[] { list });
@@ -60,7 +60,7 @@ namespace Sysato.GraphQLServer.GqlDynamicFetch
 
         public string GetField()
         {
-            return Regex.Replace(Field, "[^a-zA-Z_\\.]", "", RegexOptions.Compiled);
+            return Regex.Replace(Field, "[^a-zA-Z0-9_\\.]", "", RegexOptions.Compiled);
         }
 
         public string GetName()
