@@ -5,11 +5,11 @@ namespace Sysato.GraphQLServer
 {
     public class PageResult<T>
     {
-        public PageResult(List<T> items, int pageNum, int pagSize, long totalCount)
+        public PageResult(List<T> items, int pageNum, int pageSize, long totalCount)
         {
             Items = items;
             PageNum = pageNum;
-            PageSize = pagSize;
+            PageSize = pageSize;
             TotalCount = totalCount;
         }
 
