@@ -155,7 +155,7 @@ namespace Sysato.GraphQLServer.GqlDynamicFetch
                 type = "string";
             }
 
-            var list = value.ToString().Split(",");
+            var list = value.Split(",");
             if (list.Length - 1 < index)
             {
                 Console.WriteLine($"DeserializedArrayValue#{index} return null without index");
